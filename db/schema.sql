@@ -525,14 +525,21 @@ END $$;
 
 -- The computed values of a sensor cover the calendar day of its latest stored reading, from 00:00 to that
 -- reading.
+CREATE FUNCTION latest_reading_day(wmocode text, sensoraliasname text)
+RETURNS timestamp LANGUAGE plpgsql AS $$
+#variable_conflict use_variable
+BEGIN
+    RETURN (SELECT date_trunc('day', max(m.meanvaluedatetime)) FROM tblmeanvalue m
+            WHERE m.wmocode = wmocode AND m.sensoraliasname = sensoraliasname);
+END $$;
+
 CREATE FUNCTION usp_tblmeanvalues_max_min__bysensoraliasname(wmocode text, sensoraliasname text)
 RETURNS TABLE (minval double precision, maxval double precision) LANGUAGE plpgsql AS $$
 #variable_conflict use_variable
 BEGIN
     RETURN QUERY SELECT min(m.value), max(m.value) FROM tblmeanvalue m
     WHERE m.wmocode = wmocode AND m.sensoraliasname = sensoraliasname
-      AND m.meanvaluedatetime >= (SELECT date_trunc('day', max(x.meanvaluedatetime)) FROM tblmeanvalue x
-                                  WHERE x.wmocode = wmocode AND x.sensoraliasname = sensoraliasname);
+      AND m.meanvaluedatetime >= latest_reading_day(wmocode, sensoraliasname);
 END $$;
 
 CREATE FUNCTION usp_tblmeanvalues_avg_bysensoraliasname(wmocode text, sensoraliasname text)
@@ -541,8 +548,7 @@ RETURNS TABLE (avgval double precision) LANGUAGE plpgsql AS $$
 BEGIN
     RETURN QUERY SELECT avg(m.value) FROM tblmeanvalue m
     WHERE m.wmocode = wmocode AND m.sensoraliasname = sensoraliasname
-      AND m.meanvaluedatetime >= (SELECT date_trunc('day', max(x.meanvaluedatetime)) FROM tblmeanvalue x
-                                  WHERE x.wmocode = wmocode AND x.sensoraliasname = sensoraliasname);
+      AND m.meanvaluedatetime >= latest_reading_day(wmocode, sensoraliasname);
 END $$;
 
 CREATE FUNCTION usp_tblmeanvalues_sum_bysensoraliasname(wmocode text, sensoraliasname text)
@@ -551,8 +557,7 @@ RETURNS TABLE (sumval double precision) LANGUAGE plpgsql AS $$
 BEGIN
     RETURN QUERY SELECT sum(m.value) FROM tblmeanvalue m
     WHERE m.wmocode = wmocode AND m.sensoraliasname = sensoraliasname
-      AND m.meanvaluedatetime >= (SELECT date_trunc('day', max(x.meanvaluedatetime)) FROM tblmeanvalue x
-                                  WHERE x.wmocode = wmocode AND x.sensoraliasname = sensoraliasname);
+      AND m.meanvaluedatetime >= latest_reading_day(wmocode, sensoraliasname);
 END $$;
 
 CREATE FUNCTION usp_tblstations_select_by_provincecode2(provincecode int)

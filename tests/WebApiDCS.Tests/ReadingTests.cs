@@ -92,25 +92,15 @@ public class ReadingTests
             Reading("2024-05-01T10:00:00", "Air Temperature", 20, qc: 0), Reading("2024-05-01T10:00:00", "Rain", 0.5, qc: 2),
             Reading("2024-05-01T11:00:00", "Air Temperature", 21, qc: 3), Reading("2024-05-03T10:00:00", "Air Temperature", 22) } });
 
-    [Fact]
-    public async Task GetReportByDateTime_gives_a_row_per_time_and_a_column_per_sensor_between_the_bounds()
+    [Theory]
+    [InlineData("GetReportByDateTime", "30008", "2024-05-01T10:00:00 20.0 0.5|2024-05-01T11:00:00 21.0 ")]
+    [InlineData("GetReportByDateTime_BadQC", "30009", "2024-05-01T10:00:00  0.5|2024-05-01T11:00:00 21.0 ")]
+    public async Task The_reports_give_a_row_per_time_and_a_column_per_sensor_between_the_bounds_BadQC_only_problematic_readings(string action, string wmoCode, string expected)
     {
-        await Readings("30008");
+        await Readings(wmoCode);
 
-        var rows = Rows((await Get("api/Home/GetReportByDateTime?WMOCode=30008&startdate=2024-05-01%2000:00&enddate=2024-05-02%2000:00")).Body);
+        var rows = Rows((await Get($"api/Home/{action}?WMOCode={wmoCode}&startdate=2024-05-01%2000:00&enddate=2024-05-02%2000:00")).Body);
 
-        Assert.Equal(new[] { "2024-05-01T10:00:00 20.0 0.5", "2024-05-01T11:00:00 21.0 " },
-            rows.Select(r => $"{r.GetProperty("MeanValueDateTime")} {r.GetProperty("Air Temperature")} {r.GetProperty("Rain")}"));
-    }
-
-    [Fact]
-    public async Task GetReportByDateTime_BadQC_gives_only_problematic_readings()
-    {
-        await Readings("30009");
-
-        var rows = Rows((await Get("api/Home/GetReportByDateTime_BadQC?WMOCode=30009&startdate=2024-05-01%2000:00&enddate=2024-05-02%2000:00")).Body);
-
-        Assert.Equal(new[] { "2024-05-01T10:00:00  0.5", "2024-05-01T11:00:00 21.0 " },
-            rows.Select(r => $"{r.GetProperty("MeanValueDateTime")} {r.GetProperty("Air Temperature")} {r.GetProperty("Rain")}"));
+        Assert.Equal(expected, string.Join("|", rows.Select(r => $"{r.GetProperty("MeanValueDateTime")} {r.GetProperty("Air Temperature")} {r.GetProperty("Rain")}")));
     }
 }
