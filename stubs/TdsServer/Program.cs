@@ -122,6 +122,8 @@ class TdsSession(TcpClient client, NpgsqlDataSource dataSource)
         w.Done(0, 0);
     }
 
+    static string Quote(string name) => "\"" + name.ToLowerInvariant().Replace("\"", "\"\"") + "\"";
+
     static async Task RunRpcAsync(NpgsqlConnection pg, byte[] message, TdsWriter w)
     {
         var r = new TdsReader(message);
@@ -140,10 +142,10 @@ class TdsSession(TcpClient client, NpgsqlDataSource dataSource)
         {
             string name = r.Chars(r.Byte()).TrimStart('@');
             r.Byte();
-            names.Add($"\"{name.ToLowerInvariant()}\" => ${names.Count + 1}");
+            names.Add($"{Quote(name)} => ${names.Count + 1}");
             cmd.Parameters.Add(new NpgsqlParameter { NpgsqlDbType = NpgsqlDbType.Unknown, Value = (object)r.Value() ?? DBNull.Value });
         }
-        cmd.CommandText = $"SELECT * FROM \"{procedure.ToLowerInvariant()}\"({string.Join(", ", names)})";
+        cmd.CommandText = $"SELECT * FROM {Quote(procedure)}({string.Join(", ", names)})";
         try
         {
             // One transaction a call, so that a procedure whose columns are only known when it runs can
