@@ -34,14 +34,7 @@ static class Hosted
         return json.ValueKind == JsonValueKind.Null ? null : json.EnumerateArray().ToArray();
     }
 
-    public static async Task Sql(string sql, params object[] values)
-    {
-        await using var cn = new NpgsqlConnection(Pg);
-        await cn.OpenAsync();
-        await using var cmd = new NpgsqlCommand(sql, cn);
-        foreach (var v in values) cmd.Parameters.Add(new NpgsqlParameter { Value = v });
-        await cmd.ExecuteNonQueryAsync();
-    }
+    public static Task Sql(string sql, params object[] values) => Scalar(sql, values);
 
     public static async Task<object> Scalar(string sql, params object[] values)
     {
