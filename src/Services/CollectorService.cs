@@ -27,8 +27,9 @@ namespace WebApiDCS.Services
         #region ISendPackageService
 
         /// <summary>
-        /// Returns false only when building the table or the insert throws. A return of 0, -1 or -2
-        /// from insert_into_tblMeanValue (no rows written, or some rows failed) still yields true.
+        /// Returns false when building the table or the insert throws, or when insert_into_tblMeanValue
+        /// reports a failed row (-1, -2) or connection (-3). A return of 0 (no rows with a value) yields
+        /// true.
         /// </summary>
         public async Task<bool> ApplyLogDump(string wmoCode,LogDump logDump)
         {
@@ -71,10 +72,9 @@ namespace WebApiDCS.Services
              
             try
             {
-                // The row count or status code in i is not inspected. Only an exception changes
-                // the result.
+                // A negative i marks a reading that was not stored.
                 i = await insert_into_tblMeanValue(tbl,wmoCode);   
-                return true;
+                return i >= 0;
             }
 
             catch (Exception ex)
@@ -303,10 +303,10 @@ namespace WebApiDCS.Services
                 try
                 {
                     WriteLogS("start update_OR_Insert_tblDaily " + tbl.Rows.Count);
-                    // Returns true whatever count or code comes back. False means an exception
+                    // False when a row failed (-1, -2), the connection failed (-3) or an exception
                     // escaped the per-row handling.
                     i = await update_OR_Insert_tblDaily(tbl, wmoCode);
-                    return true;
+                    return i >= 0;
 
                 }
                 catch (Exception e)
@@ -365,7 +365,7 @@ namespace WebApiDCS.Services
             {
                 i = await Update_into_tbljoin(tblparameters, wmoCode);
                
-                return true;
+                return i >= 0;
             }
 
             catch (Exception e)
@@ -378,8 +378,8 @@ namespace WebApiDCS.Services
 
         /// <summary>
         /// Sends one usp_tblJoinSensorType_LoggerModule_Update_DCS call per row that has a sensor
-        /// value. Returns the number of successful calls, or 3 if the connection itself fails. A
-        /// result of 3 cannot be told apart from three updated rows.
+        /// value. Returns the number of successful calls, -1 if any row failed, or -3 if the
+        /// connection itself fails.
         /// </summary>
         private async Task<long> Update_into_tbljoin(DataTable tblparameters, string wmocode)
         {
@@ -428,23 +428,23 @@ namespace WebApiDCS.Services
                         catch (Exception ex)
                         {
                             // A failing row is dropped and the loop goes on with the next. The
-                            // message is kept only in a local that nothing reads.
+                            // message in strError makes the call return -1.
                             strError = ex.Message;
                         }
                     }
                 }
 
-                return lngRet;
+                return strError == "" ? lngRet : -1;
             }
             catch (Exception e)
             {
-                return 3;
+                return -3;
             }
         }
 
         /// <summary>
         /// Sends one usp_tblStations_Update_Versions call per row. A null table writes nothing and
-        /// returns 0. Per-row failures are dropped, and a connection failure returns 3.
+        /// returns 0. Per-row failures are dropped, and a connection failure returns 9999.
         /// </summary>
         private async Task<long> Update_into_tblStations_Versions(DataTable tblversions, string wmocode)
         {
@@ -501,7 +501,7 @@ namespace WebApiDCS.Services
             }
             catch (Exception e)
             {
-                return 3;
+                return 9999;
             }
         }
 
@@ -543,7 +543,7 @@ namespace WebApiDCS.Services
                                         // -99996 is sent for a missing minimum. Whatever reads
                                         // tblMeanValue must treat that number as "no value" and
                                         // not as a reading.
-                                        if (tblSamplings.Rows[i]["MinValue"]==null)
+                                        if (Convert.IsDBNull(tblSamplings.Rows[i]["MinValue"]))
                                         {
                                             cmd.Parameters.AddWithValue("@MinValue", -99996);
                                         }
@@ -552,7 +552,7 @@ namespace WebApiDCS.Services
                                             cmd.Parameters.AddWithValue("@MinValue", Convert.ToDouble(tblSamplings.Rows[i]["MinValue"]));
 
                                         }
-                                        if (tblSamplings.Rows[i]["MaxValue"]==null)
+                                        if (Convert.IsDBNull(tblSamplings.Rows[i]["MaxValue"]))
                                         {
                                             cmd.Parameters.AddWithValue("@MaxValue", -99996);
 
@@ -570,7 +570,8 @@ namespace WebApiDCS.Services
 
                                         await cmd.ExecuteNonQueryAsync();
 
-                                        lngRet++;
+                                        // Counts only while no row has failed; a negative mark stays.
+                                        if (lngRet >= 0) lngRet++;
                                     }
                                 }
 
@@ -591,7 +592,8 @@ namespace WebApiDCS.Services
                             {
                                 // Only this branch clears strError. After any other error the text
                                 // stays set, so every later row in the same call that needs no
-                                // update sets lngRet back to -1 in the else branch below.
+                                // update sets lngRet back to -1 in the else branch below; a
+                                // successful update leaves an earlier -1 or -2 as it is.
                                 strError = "";
                                 using (SqlCommand cmd = new SqlCommand())
                                 {
@@ -604,7 +606,7 @@ namespace WebApiDCS.Services
                                     cmd.Parameters.AddWithValue("@QualityControlLevel", tblSamplings.Rows[i]["QualityControlLevel"]);
                                     cmd.Parameters.AddWithValue("@SensorAliasName", tblSamplings.Rows[i]["SensorAliasName"].ToString());
                                     cmd.Parameters.AddWithValue("@QualityDescription", tblSamplings.Rows[i]["QualityDescription"]);
-                                    if (tblSamplings.Rows[i]["MinValue"]==null)
+                                    if (Convert.IsDBNull(tblSamplings.Rows[i]["MinValue"]))
                                     {
                                         cmd.Parameters.AddWithValue("@MinValue", -99996);
                                     }
@@ -613,7 +615,7 @@ namespace WebApiDCS.Services
                                         cmd.Parameters.AddWithValue("@MinValue", Convert.ToDouble(tblSamplings.Rows[i]["MinValue"]));
 
                                     }
-                                    if (tblSamplings.Rows[i]["MaxValue"] == null)
+                                    if (Convert.IsDBNull(tblSamplings.Rows[i]["MaxValue"]))
                                     {
                                         cmd.Parameters.AddWithValue("@MaxValue", -99996);
 
@@ -631,7 +633,7 @@ namespace WebApiDCS.Services
                                     
                                     await cmd.ExecuteNonQueryAsync();
 
-                                    lngRet++;
+                                    if (lngRet >= 0) lngRet++;
                                 }
                             }
                             else
@@ -656,14 +658,14 @@ namespace WebApiDCS.Services
             catch (Exception e)
             {
                 WriteLogS("insert_into_tblMeanValue "+ e.Message) ;
-                return 3;
+                return -3;
             }
         }
 
         /// <summary>
         /// For each daily row, asks the database whether that station already has the day. It then
         /// runs usp_tblDaily_Insert_All when the day is new or usp_tblDaily_Update_All when it
-        /// exists. Return codes follow insert_into_tblMeanValue: a count, -1, -2, or 3 when the
+        /// exists. Return codes follow insert_into_tblMeanValue: a count, -1, -2, or -3 when the
         /// connection fails.
         /// </summary>
         private async Task<long> update_OR_Insert_tblDaily(DataTable tblDaily, string wmocode)
@@ -673,8 +675,8 @@ namespace WebApiDCS.Services
             string connStr = ConfigurationManager.ConnectionStrings["ICSDB"].ToString();
             try
             {
-                // flag is declared outside the loop. If the existence check throws, the value from
-                // the previous row is kept, and the first row falls back to insert.
+                // flag is declared outside the loop. If the existence check throws or finds no row,
+                // flag is reset and the row falls back to insert.
                 Boolean flag = false;
                 using (var connection = new SqlConnection(connStr))
                 {
@@ -690,8 +692,7 @@ namespace WebApiDCS.Services
                                 
                                 dt=  await _databaseService.tblDaily_IsDayExist(wmocode, tblDaily.Rows[i]["DateTimeMilady"].ToString());
                                 // The check must return a row with a dailycount column. An empty
-                                // result throws here, and the row is then handled with the flag
-                                // left from before.
+                                // result throws here, and the row is then handled as a new day.
                                 if (int.Parse(dt.Rows[0]["dailycount"].ToString()) > 0)
                                 {
                                     flag = true;
@@ -700,7 +701,7 @@ namespace WebApiDCS.Services
                             }
                             catch (Exception e)
                             {
-
+                                flag = false;
 
                             }
                             using (SqlCommand cmd = new SqlCommand())
@@ -819,7 +820,7 @@ namespace WebApiDCS.Services
 
                                     await cmd.ExecuteNonQueryAsync();
 
-                                    lngRet++;
+                                    if (lngRet >= 0) lngRet++;
                                 }
                             }
 
@@ -838,8 +839,8 @@ namespace WebApiDCS.Services
                             // most once: by insert or by update, never both.
                             if (flag)
                             {
-                                // Cleared so an earlier failure does not leave -1 after a
-                                // successful update.
+                                // Cleared so an earlier failure's text is not carried on; an
+                                // earlier -1 or -2 in lngRet stays after a successful update.
                                 strError = "";
                                 using (SqlCommand cmd = new SqlCommand())
                                 {
@@ -949,7 +950,7 @@ namespace WebApiDCS.Services
 
                                     await cmd.ExecuteNonQueryAsync();
 
-                                    lngRet++;
+                                    if (lngRet >= 0) lngRet++;
                                 }
                             }
                             else
@@ -977,7 +978,7 @@ namespace WebApiDCS.Services
             catch (Exception e)
             {
                 WriteLogS("update_OR_Insert_tblDaily err " + e.Message);
-                return 3;
+                return -3;
             }
         }
         /// <summary>
@@ -996,8 +997,8 @@ namespace WebApiDCS.Services
                 // and null is returned.
                 k = await Update_into_tblStations_Versions(_VersionMetadata.DCSVersionTable, wmocode);
 
-                // Update_into_tblStations_Versions returns a row count or 3 as shown, so this test
-                // passes unless a table has 999 or 9999 rows.
+                // Update_into_tblStations_Versions returns a row count, or 9999 when the connection
+                // fails.
                 if (k != 999 && k != 9999)
                 {
                     DataTable tblnatije = new DataTable();

@@ -7,16 +7,21 @@ namespace WebApiDCS.Tests;
 public class UploadTests
 {
     [Fact]
-    public async Task ApplyLogDump_stores_readings_and_updates_a_reading_sent_twice()
+    public async Task ApplyLogDump_stores_readings_updates_a_reading_sent_twice_and_fails_when_a_reading_is_not_stored()
     {
         var first = await Post("api/Home/ApplyLogDump?wmoCode=10001", new { WmoCode = "10001", Entries = new[] { Reading("2024-05-01T10:00:00", "Air Temperature", 21.5), Reading("2024-05-01T10:00:00", "Rain", 0.5) } });
         Assert.Equal((HttpStatusCode.OK, "True"), first);
         var again = await Post("api/Home/ApplyLogDump?wmoCode=10001", new { WmoCode = "10001", Entries = new[] { Reading("2024-05-01T10:00:00", "Air Temperature", 23.0) } });
         Assert.Equal((HttpStatusCode.OK, "True"), again);
+        var noTime = await Post("api/Home/ApplyLogDump?wmoCode=10001", new { WmoCode = "10001", Entries = new[] { new { AliasName = "Rain", SensorValue = 1.0 } } });
+        Assert.Equal(HttpStatusCode.InternalServerError, noTime.Status);
+        var noTimeThenAgain = await Post("api/Home/ApplyLogDump?wmoCode=10001", new { WmoCode = "10001", Entries = new object[] { new { AliasName = "Rain", SensorValue = 1.0 }, Reading("2024-05-01T10:00:00", "Rain", 0.7) } });
+        Assert.Equal(HttpStatusCode.InternalServerError, noTimeThenAgain.Status);
 
         Assert.Equal(2L, await Scalar("SELECT count(*) FROM tblmeanvalue WHERE wmocode = '10001'"));
         Assert.Equal(23.0, await Scalar("SELECT value FROM tblmeanvalue WHERE wmocode = '10001' AND sensoraliasname = 'Air Temperature'"));
         Assert.Equal(22.0, await Scalar("SELECT minvalue FROM tblmeanvalue WHERE wmocode = '10001' AND sensoraliasname = 'Air Temperature'"));
+        Assert.Equal(0.7, await Scalar("SELECT value FROM tblmeanvalue WHERE wmocode = '10001' AND sensoraliasname = 'Rain'"));
     }
 
     static object Day(string date, string airMax, bool isSent = false) =>
@@ -35,7 +40,7 @@ public class UploadTests
     }
 
     [Fact]
-    public async Task SendSensorsOnlineValue_sets_last_values_and_fails_on_a_missing_column()
+    public async Task SendSensorsOnlineValue_sets_last_values_and_fails_on_a_missing_column_or_an_unparsable_value()
     {
         await Sql("INSERT INTO tbljoinsensortype_loggermodule (wmocode, sensoraliasname) VALUES ('10003', 'Humidity')");
         var sent = await Post("api/Home/SendSensorsOnlineValue?wmoCode=10003", new[] { new { LastValueUpdatedDateTime = "2024-05-01T10:10:00", SensorAliasName = "Humidity", FK_StationID = 10003, SensorValue = 55.5 } });
@@ -44,6 +49,8 @@ public class UploadTests
 
         var missing = await Post("api/Home/SendSensorsOnlineValue?wmoCode=10003", new[] { new { SensorAliasName = "Humidity", FK_StationID = 10003, SensorValue = 60.0 } });
         Assert.Equal(HttpStatusCode.InternalServerError, missing.Status);
+        var unparsable = await Post("api/Home/SendSensorsOnlineValue?wmoCode=10003", new[] { new { LastValueUpdatedDateTime = "2024-05-01T10:20:00", SensorAliasName = "Humidity", FK_StationID = 10003, SensorValue = "n/a" } });
+        Assert.Equal(HttpStatusCode.InternalServerError, unparsable.Status);
         Assert.Equal(55.5, await Scalar("SELECT lastvalue FROM tbljoinsensortype_loggermodule WHERE wmocode = '10003'"));
     }
 
