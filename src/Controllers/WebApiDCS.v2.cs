@@ -267,6 +267,12 @@ namespace WebApiDCS.Controllers
             return result;
         }
 
+        [System.Web.Http.HttpPost]
+        public System.Threading.Tasks.Task<System.Net.Http.HttpResponseMessage> Login([System.Web.Http.FromBody] Newtonsoft.Json.Linq.JObject credentials)
+        {
+            return Login((string)credentials["Username"], (string)credentials["Password"]);
+        }
+
         [System.Web.Http.HttpGet]
         public async System.Threading.Tasks.Task<System.Net.Http.HttpResponseMessage> GetStationsByWMOCode(string WMOCode)
         {

@@ -68,13 +68,14 @@ public class ReadingTests
     }
 
     [Fact]
-    public async Task Login_gives_the_users_row_only_when_name_and_password_match()
+    public async Task Login_gives_the_users_row_only_when_name_and_password_match_in_the_query_or_the_body()
     {
         await Sql("INSERT INTO tblusers (username, password) VALUES ('observer36', 'right')");
 
         var row = Assert.Single(Rows((await Get("api/Home/Login?Username=observer36&Password=right")).Body));
         Assert.Equal("observer36", row.GetProperty("UserName").GetString());
         Assert.Null(Rows((await Get("api/Home/Login?Username=observer36&Password=wrong")).Body));
+        Assert.Equal("observer36", Assert.Single(Rows((await Post("api/Home/Login", new { Username = "observer36", Password = "right" })).Body)).GetProperty("UserName").GetString());
     }
 
     [Fact]
