@@ -492,7 +492,10 @@ namespace WebApiDCS.Controllers
                 {
                     System.IO.Directory.CreateDirectory(sourcePath);
                 }
-                System.IO.File.AppendAllText(System.IO.Path.Combine(sourcePath, "WebApiDCS" + System.DateTime.Now.ToString("yyyyMMdd") + ".txt"), System.DateTime.Now.ToString("yyyy/MM/dd-HH:mm: ") + log + "\r\n");
+                lock (WebApiDCS.Services.DatabaseService._logLock)
+                {
+                    System.IO.File.AppendAllText(System.IO.Path.Combine(sourcePath, "WebApiDCS" + System.DateTime.Now.ToString("yyyyMMdd") + ".txt"), System.DateTime.Now.ToString("yyyy/MM/dd-HH:mm: ") + log + "\r\n");
+                }
             }
             catch (System.Exception)
             {

@@ -1532,7 +1532,10 @@ namespace WebApiDCS.Services
 
                 // Report contents are logged in full by insert_into_tblReprts, so this file grows
                 // with every report batch.
-                File.AppendAllText(Path.Combine(path1, "WebApiDCS" + DateTime.Now.ToString("yyyyMMdd") + ".txt"), DateTime.Now.ToString("yyyy/MM/dd-HH:mm: ") + log + "\r\n");
+                lock (DatabaseService._logLock)
+                {
+                    File.AppendAllText(Path.Combine(path1, "WebApiDCS" + DateTime.Now.ToString("yyyyMMdd") + ".txt"), DateTime.Now.ToString("yyyy/MM/dd-HH:mm: ") + log + "\r\n");
+                }
 
 
 

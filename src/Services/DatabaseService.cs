@@ -15,6 +15,12 @@ namespace WebApiDCS.Services
     /// </summary>
     public class DatabaseService
     {
+        /// <summary>
+        /// Taken around every append to the shared daily log files, so that two requests logging
+        /// at the same moment do not fail on each other's open file.
+        /// </summary>
+        internal static readonly object _logLock = new object();
+
         #region Update Gate
 
         /// <summary>
@@ -916,7 +922,10 @@ namespace WebApiDCS.Services
                 }
                 // DateTime.Now is read twice. A call made right at midnight can therefore write a
                 // line stamped with the new day into the previous day's file.
-                File.AppendAllText(Path.Combine(path, "WebApiDCS_DB" + DateTime.Now.ToString("yyyyMMdd") + ".txt"), DateTime.Now.ToString("yyyy/MM/dd-HH:mm: ") + log + "\r\n");
+                lock (_logLock)
+                {
+                    File.AppendAllText(Path.Combine(path, "WebApiDCS_DB" + DateTime.Now.ToString("yyyyMMdd") + ".txt"), DateTime.Now.ToString("yyyy/MM/dd-HH:mm: ") + log + "\r\n");
+                }
             }
             catch
             {
