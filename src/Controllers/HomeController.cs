@@ -51,8 +51,7 @@ namespace WebApiDCS.Controllers
                 {
                     try
                     {
-                        var res1 = await _databaseService.GetLastCalculatedMinMax(wmoCode, resultsen.Rows[i]["SensorAliasName"].ToString());
-                        results = res1;
+                        results = await _databaseService.GetLastCalculatedMinMax(wmoCode, resultsen.Rows[i]["SensorAliasName"].ToString());
                     }
                     catch (System.Exception)
                     {
@@ -63,8 +62,7 @@ namespace WebApiDCS.Controllers
                 {
                     try
                     {
-                        var res1 = await _databaseService.GetLastCalculatedMinMax(wmoCode, resultsen.Rows[i]["SensorAliasName"].ToString());
-                        results = res1;
+                        results = await _databaseService.GetLastCalculatedMinMax(wmoCode, resultsen.Rows[i]["SensorAliasName"].ToString());
                     }
                     catch (System.Exception)
                     {
@@ -75,8 +73,7 @@ namespace WebApiDCS.Controllers
                 {
                     try
                     {
-                        var res1 = await _databaseService.GetLastCalculatedMinMax(wmoCode, resultsen.Rows[i]["SensorAliasName"].ToString());
-                        results = res1;
+                        results = await _databaseService.GetLastCalculatedMinMax(wmoCode, resultsen.Rows[i]["SensorAliasName"].ToString());
                     }
                     catch (System.Exception)
                     {
@@ -87,8 +84,7 @@ namespace WebApiDCS.Controllers
                 {
                     try
                     {
-                        var res1 = await _databaseService.GetLastCalculatedMinMax(wmoCode, resultsen.Rows[i]["SensorAliasName"].ToString());
-                        results = res1;
+                        results = await _databaseService.GetLastCalculatedMinMax(wmoCode, resultsen.Rows[i]["SensorAliasName"].ToString());
                     }
                     catch (System.Exception)
                     {
@@ -99,8 +95,7 @@ namespace WebApiDCS.Controllers
                 {
                     try
                     {
-                        var res1 = await _databaseService.GetLastCalculatedMinMax(wmoCode, resultsen.Rows[i]["SensorAliasName"].ToString());
-                        results = res1;
+                        results = await _databaseService.GetLastCalculatedMinMax(wmoCode, resultsen.Rows[i]["SensorAliasName"].ToString());
                     }
                     catch (System.Exception)
                     {
@@ -111,8 +106,7 @@ namespace WebApiDCS.Controllers
                 {
                     try
                     {
-                        var res1 = await _databaseService.GetLastCalculatedAVG(wmoCode, resultsen.Rows[i]["SensorAliasName"].ToString());
-                        results = res1;
+                        results = await _databaseService.GetLastCalculatedAVG(wmoCode, resultsen.Rows[i]["SensorAliasName"].ToString());
                     }
                     catch (System.Exception)
                     {
@@ -123,8 +117,7 @@ namespace WebApiDCS.Controllers
                 {
                     try
                     {
-                        var res1 = await _databaseService.GetLastCalculatedAVG(wmoCode, resultsen.Rows[i]["SensorAliasName"].ToString());
-                        results = res1;
+                        results = await _databaseService.GetLastCalculatedAVG(wmoCode, resultsen.Rows[i]["SensorAliasName"].ToString());
                     }
                     catch (System.Exception)
                     {
@@ -135,8 +128,7 @@ namespace WebApiDCS.Controllers
                 {
                     try
                     {
-                        var res1 = await _databaseService.GetLastCalculatedMinMax(wmoCode, resultsen.Rows[i]["SensorAliasName"].ToString());
-                        results = res1;
+                        results = await _databaseService.GetLastCalculatedMinMax(wmoCode, resultsen.Rows[i]["SensorAliasName"].ToString());
                     }
                     catch (System.Exception)
                     {
@@ -147,8 +139,7 @@ namespace WebApiDCS.Controllers
                 {
                     try
                     {
-                        var res1 = await _databaseService.GetLastCalculatedMinMax(wmoCode, resultsen.Rows[i]["SensorAliasName"].ToString());
-                        results = res1;
+                        results = await _databaseService.GetLastCalculatedMinMax(wmoCode, resultsen.Rows[i]["SensorAliasName"].ToString());
                     }
                     catch (System.Exception)
                     {
@@ -159,8 +150,7 @@ namespace WebApiDCS.Controllers
                 {
                     try
                     {
-                        var res1 = await _databaseService.GetLastCalculatedMinMax(wmoCode, resultsen.Rows[i]["SensorAliasName"].ToString());
-                        results = res1;
+                        results = await _databaseService.GetLastCalculatedMinMax(wmoCode, resultsen.Rows[i]["SensorAliasName"].ToString());
                     }
                     catch (System.Exception)
                     {
@@ -171,8 +161,7 @@ namespace WebApiDCS.Controllers
                 {
                     try
                     {
-                        var res1 = await _databaseService.GetLastCalculatedSum(wmoCode, resultsen.Rows[i]["SensorAliasName"].ToString());
-                        results = res1;
+                        results = await _databaseService.GetLastCalculatedSum(wmoCode, resultsen.Rows[i]["SensorAliasName"].ToString());
                     }
                     catch (System.Exception)
                     {
@@ -183,8 +172,7 @@ namespace WebApiDCS.Controllers
                 {
                     try
                     {
-                        var res1 = await _databaseService.GetLastCalculatedSum(wmoCode, resultsen.Rows[i]["SensorAliasName"].ToString());
-                        results = res1;
+                        results = await _databaseService.GetLastCalculatedSum(wmoCode, resultsen.Rows[i]["SensorAliasName"].ToString());
                     }
                     catch (System.Exception)
                     {
@@ -195,8 +183,7 @@ namespace WebApiDCS.Controllers
                 {
                     try
                     {
-                        var res1 = await _databaseService.GetLastCalculatedMinMax(wmoCode, resultsen.Rows[i]["SensorAliasName"].ToString());
-                        results = res1;
+                        results = await _databaseService.GetLastCalculatedMinMax(wmoCode, resultsen.Rows[i]["SensorAliasName"].ToString());
                     }
                     catch (System.Exception)
                     {
