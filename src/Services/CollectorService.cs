@@ -1369,8 +1369,7 @@ namespace WebApiDCS.Services
             try
             {
                 _databaseService = new DatabaseService();
-               DataTable tbl =  await _databaseService.GetProvinceChanges(wmocode);
-                return tbl;
+                return await _databaseService.GetProvinceChanges(wmocode);
             }
             catch (Exception e)
             {
@@ -1386,8 +1385,7 @@ namespace WebApiDCS.Services
             try
             {
                 _databaseService = new DatabaseService();
-                DataTable tbl = await _databaseService.GetRegionChanges(wmocode);
-                return tbl;
+                return await _databaseService.GetRegionChanges(wmocode);
             }
             catch (Exception e)
             {
@@ -1403,8 +1401,7 @@ namespace WebApiDCS.Services
             try
             {
                 _databaseService = new DatabaseService();
-                DataTable tbl = await _databaseService.GetStationChanges(wmocode);
-                return tbl;
+                return await _databaseService.GetStationChanges(wmocode);
             }
             catch (Exception e)
             {
@@ -1420,8 +1417,7 @@ namespace WebApiDCS.Services
             try
             {
                 _databaseService = new DatabaseService();
-                DataTable tbl = await _databaseService.GetParameterChanges(wmocode);
-                return tbl;
+                return await _databaseService.GetParameterChanges(wmocode);
             }
             catch (Exception e)
             {
@@ -1436,8 +1432,7 @@ namespace WebApiDCS.Services
             try
             {
                 _databaseService = new DatabaseService();
-                DataTable tbl = await _databaseService.GetstandardMSGTimeChanges(wmocode);
-                return tbl;
+                return await _databaseService.GetstandardMSGTimeChanges(wmocode);
             }
             catch (Exception e)
             {
@@ -1453,8 +1448,7 @@ namespace WebApiDCS.Services
             try
             {
                 _databaseService = new DatabaseService();
-                DataTable tbl = await _databaseService.GetMonthlySensorMinMaxChanges(wmocode);
-                return tbl;
+                return await _databaseService.GetMonthlySensorMinMaxChanges(wmocode);
             }
             catch (Exception e)
             {
@@ -1469,8 +1463,7 @@ namespace WebApiDCS.Services
             try
             {
                 _databaseService = new DatabaseService();
-                DataTable tbl = await _databaseService.GetUserChanges(wmocode);
-                return tbl;
+                return await _databaseService.GetUserChanges(wmocode);
             }
             catch (Exception e)
             {
@@ -1487,8 +1480,7 @@ namespace WebApiDCS.Services
             try
             {
                 _databaseService = new DatabaseService();
-                DataTable tbl = await _databaseService.GetRoleChanges();
-                return tbl;
+                return await _databaseService.GetRoleChanges();
             }
             catch (Exception e)
             {
@@ -1502,8 +1494,7 @@ namespace WebApiDCS.Services
             try
             {
                 _databaseService = new DatabaseService();
-                DataTable tbl = await _databaseService.GetProcedureChanges();
-                return tbl;
+                return await _databaseService.GetProcedureChanges();
             }
             catch (Exception e)
             {
