@@ -35,7 +35,6 @@ namespace WebApiDCS.Services
         {
             Int64 i = 0;
             DataTable tbl = new DataTable();
-            Dictionary<string, long> dict = new Dictionary<string, long>();
             _databaseService = new DatabaseService();
             tbl.Columns.Clear();
             tbl.Columns.Add("SensorValue");
@@ -335,7 +334,6 @@ namespace WebApiDCS.Services
 
             Int64 i = 0;
             DataTable tblparameters = new DataTable();
-            Dictionary<string, long> dict = new Dictionary<string, long>();
             _databaseService = new DatabaseService();
             tblparameters.Columns.Clear();
             tblparameters.Columns.Add("SensorValue");
@@ -1196,14 +1194,14 @@ namespace WebApiDCS.Services
         /// </summary>
         public DataTable ApplySendStandardMSG(string wmoCode, DataTable tbl)
         {
-            DataTable tEnd=null;
-            try { tEnd = insert_into_tblReprts(tbl, wmoCode); 
-               return tEnd;
+            try
+            {
+                return insert_into_tblReprts(tbl, wmoCode);
             }
             catch (Exception ex)
             {
                 WriteLogS("ApplySendStandardMSG " + ex.Message);
-                return tEnd;
+                return null;
             }
         }
         /// <summary>
