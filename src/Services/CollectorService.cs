@@ -446,7 +446,6 @@ namespace WebApiDCS.Services
         /// </summary>
         private async Task<long> Update_into_tblStations_Versions(DataTable tblversions, string wmocode)
         {
-            string strError = "";
             long lngRet = 0;
             string connStr = ConfigurationManager.ConnectionStrings["ICSDB"].ToString();
             try
@@ -490,7 +489,6 @@ namespace WebApiDCS.Services
                             }
                             catch (Exception ex)
                             {
-                                strError = ex.Message;
                             }
                         }
                     }
@@ -1211,8 +1209,6 @@ namespace WebApiDCS.Services
         /// </summary>
         private DataTable insert_into_tblReprts(DataTable tblreports, string wmocode)
         {
-            string strError = "";
-            Int64 i = 0;
             string connStr = ConfigurationManager.ConnectionStrings["ICSDB"].ToString();
             DataTable tblReportResult = new DataTable();
             tblReportResult.Columns.Clear();
@@ -1292,8 +1288,6 @@ namespace WebApiDCS.Services
                                 dr["Result"] = "OK";
 
                                 tblReportResult.Rows.Add(dr);
-
-                                i++;
                             }
                         }
                         catch (Exception ex)
@@ -1303,10 +1297,7 @@ namespace WebApiDCS.Services
                             if (ex.Message.Contains("duplicate key"))
                             {
 
-                                strError = "";
-
                                 WriteLogS("usp_tblReports_InsertCenter duplicate err" + tblreports.Rows[k]["ReportID"].ToString() + ex.Message);
-                                strError = ex.Message;
                                 DataRow dr = tblReportResult.NewRow();
                                 dr["ReportID"] = tblreports.Rows[k]["ReportID"].ToString();
                                 dr["Result"] = "ERROR";
@@ -1316,7 +1307,6 @@ namespace WebApiDCS.Services
                             else
                             {
                                 WriteLogS("usp_tblReports_InsertCenter err" + tblreports.Rows[k]["ReportID"].ToString() + ex.Message);
-                                strError = ex.Message;
                                 DataRow dr = tblReportResult.NewRow();
                                 dr["ReportID"] = tblreports.Rows[k]["ReportID"].ToString();
                                 dr["Result"] = "ERROR";
