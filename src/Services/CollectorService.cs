@@ -1187,14 +1187,14 @@ namespace WebApiDCS.Services
 
         /// <summary>
         /// Synchronous, unlike the other entry points. It always returns a table, possibly empty,
-        /// listing each report ID with OK or ERROR. Null is returned only if insert_into_tblReprts
+        /// listing each report ID with OK or ERROR. Null is returned only if insert_into_tblReports
         /// itself throws, which its own handling rules out.
         /// </summary>
         public DataTable ApplySendStandardMSG(string wmoCode, DataTable tbl)
         {
             try
             {
-                return insert_into_tblReprts(tbl, wmoCode);
+                return insert_into_tblReports(tbl, wmoCode);
             }
             catch (Exception ex)
             {
@@ -1207,7 +1207,7 @@ namespace WebApiDCS.Services
         /// including duplicates, which are also marked ERROR so the station can tell which IDs were
         /// not newly stored.
         /// </summary>
-        private DataTable insert_into_tblReprts(DataTable tblreports, string wmocode)
+        private DataTable insert_into_tblReports(DataTable tblreports, string wmocode)
         {
             string connStr = ConfigurationManager.ConnectionStrings["ICSDB"].ToString();
             DataTable tblReportResult = new DataTable();
@@ -1329,7 +1329,7 @@ namespace WebApiDCS.Services
             }
             catch (Exception e)
             {
-                WriteLogS("insert_into_tblReprts "+ e.Message);
+                WriteLogS("insert_into_tblReports "+ e.Message);
                 return tblReportResult;
             }
         }
@@ -1509,7 +1509,7 @@ namespace WebApiDCS.Services
                     Directory.CreateDirectory(path1);
                 }
 
-                // Report contents are logged in full by insert_into_tblReprts, so this file grows
+                // Report contents are logged in full by insert_into_tblReports, so this file grows
                 // with every report batch.
                 lock (DatabaseService._logLock)
                 {
