@@ -24,7 +24,7 @@ namespace WebApiDCS.Services
         /// outside does not survive the next call.
         /// </summary>
         public DatabaseService _databaseService;
-        #region ISendPackageService
+        #region ICollectorService
 
         /// <summary>
         /// Returns false when building the table or the insert throws, or when insert_into_tblMeanValue
