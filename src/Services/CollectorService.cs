@@ -1335,14 +1335,15 @@ namespace WebApiDCS.Services
         }
 
         /// <summary>
-        /// Busy-waits for ms milliseconds. DateTime ticks are 100 ns, so 10^4 ticks make one
-        /// millisecond: 500 ms waits until 5,000,000 ticks have passed.
+        /// Busy-waits for ms milliseconds. DateTime ticks are 100 ns, so 10^4 ticks
+        /// (TimeSpan.TicksPerMillisecond) make one millisecond: 500 ms waits until 5,000,000 ticks
+        /// have passed.
         /// </summary>
         public  void delay(Int64  ms)
         {   Int64  start = DateTime.Now.Ticks;
             // DateTime.Now follows the local clock, so a clock change during the wait can shorten
             // or lengthen it.
-            while ((DateTime.Now.Ticks - start) < ms * Math.Pow(10, 4))
+            while ((DateTime.Now.Ticks - start) < ms * TimeSpan.TicksPerMillisecond)
             {
                 Application.DoEvents();
             }
