@@ -775,10 +775,10 @@ namespace WebApiDCS.Services
                         // gives null when there are no rows, and DBNull when that cell is NULL. A
                         // DBNull fails the DateTime cast below and is logged, so the method
                         // returns null.
-                        var reader = await cmd.ExecuteScalarAsync();
-                        if (reader != null)
+                        var value = await cmd.ExecuteScalarAsync();
+                        if (value != null)
                         {
-                            DateTime dt = (DateTime)reader;
+                            DateTime dt = (DateTime)value;
                             // T and Z are written as literal characters, and the DateTime is not
                             // converted to UTC first. A stored 14:07:09 stays 14:07:09 with a Z
                             // after it.
@@ -811,10 +811,10 @@ namespace WebApiDCS.Services
                         cmd.Parameters.AddWithValue("@WMOCode", wmoCode);
                         cmd.Parameters.AddWithValue("@IS_SENT", false);
 
-                        var reader = await cmd.ExecuteScalarAsync();
-                        if (reader != null)
+                        var value = await cmd.ExecuteScalarAsync();
+                        if (value != null)
                         {
-                            DateTime dt = (DateTime)reader;
+                            DateTime dt = (DateTime)value;
                             return dt.ToString("yyyy-MM-ddTHH:mm:ssZ");
                         }
                         else
