@@ -36,7 +36,7 @@ namespace WebApiDCS.Controllers
         public async System.Threading.Tasks.Task<System.Net.Http.HttpResponseMessage> GetLastcalculated(string wmoCode)
         {
             _databaseService = new WebApiDCS.Services.DatabaseService();
-            var resultsen = await _databaseService.GetLastSensors(wmoCode);
+            var sensors = await _databaseService.GetLastSensors(wmoCode);
             var tblAll = new System.Data.DataTable();
             tblAll.Columns.Clear();
             tblAll.Columns.Add("Minval");
@@ -44,135 +44,135 @@ namespace WebApiDCS.Controllers
             tblAll.Columns.Add("Maxval");
             tblAll.Columns.Add("Avgval");
             tblAll.Columns.Add("Sumval");
-            for (int i = 0; i < resultsen.Rows.Count; i++)
+            for (int i = 0; i < sensors.Rows.Count; i++)
             {
                 System.Data.DataTable results;
-                if (resultsen.Rows[i]["SensorAliasName"].ToString().Contains("Soil Temperature"))
+                if (sensors.Rows[i]["SensorAliasName"].ToString().Contains("Soil Temperature"))
                 {
                     try
                     {
-                        results = await _databaseService.GetLastCalculatedMinMax(wmoCode, resultsen.Rows[i]["SensorAliasName"].ToString());
+                        results = await _databaseService.GetLastCalculatedMinMax(wmoCode, sensors.Rows[i]["SensorAliasName"].ToString());
                     }
                     catch (System.Exception)
                     {
                         results = null;
                     }
                 }
-                else if (resultsen.Rows[i]["SensorAliasName"].ToString().Contains("Temp"))
+                else if (sensors.Rows[i]["SensorAliasName"].ToString().Contains("Temp"))
                 {
                     try
                     {
-                        results = await _databaseService.GetLastCalculatedMinMax(wmoCode, resultsen.Rows[i]["SensorAliasName"].ToString());
+                        results = await _databaseService.GetLastCalculatedMinMax(wmoCode, sensors.Rows[i]["SensorAliasName"].ToString());
                     }
                     catch (System.Exception)
                     {
                         results = null;
                     }
                 }
-                else if (resultsen.Rows[i]["SensorAliasName"].ToString().Contains("Soil Moisture"))
+                else if (sensors.Rows[i]["SensorAliasName"].ToString().Contains("Soil Moisture"))
                 {
                     try
                     {
-                        results = await _databaseService.GetLastCalculatedMinMax(wmoCode, resultsen.Rows[i]["SensorAliasName"].ToString());
+                        results = await _databaseService.GetLastCalculatedMinMax(wmoCode, sensors.Rows[i]["SensorAliasName"].ToString());
                     }
                     catch (System.Exception)
                     {
                         results = null;
                     }
                 }
-                else if (resultsen.Rows[i]["SensorAliasName"].ToString().Contains("Humidity"))
+                else if (sensors.Rows[i]["SensorAliasName"].ToString().Contains("Humidity"))
                 {
                     try
                     {
-                        results = await _databaseService.GetLastCalculatedMinMax(wmoCode, resultsen.Rows[i]["SensorAliasName"].ToString());
+                        results = await _databaseService.GetLastCalculatedMinMax(wmoCode, sensors.Rows[i]["SensorAliasName"].ToString());
                     }
                     catch (System.Exception)
                     {
                         results = null;
                     }
                 }
-                else if (resultsen.Rows[i]["SensorAliasName"].ToString().Contains("Battery"))
+                else if (sensors.Rows[i]["SensorAliasName"].ToString().Contains("Battery"))
                 {
                     try
                     {
-                        results = await _databaseService.GetLastCalculatedMinMax(wmoCode, resultsen.Rows[i]["SensorAliasName"].ToString());
+                        results = await _databaseService.GetLastCalculatedMinMax(wmoCode, sensors.Rows[i]["SensorAliasName"].ToString());
                     }
                     catch (System.Exception)
                     {
                         results = null;
                     }
                 }
-                else if (resultsen.Rows[i]["SensorAliasName"].ToString().Contains("Wind Speed"))
+                else if (sensors.Rows[i]["SensorAliasName"].ToString().Contains("Wind Speed"))
                 {
                     try
                     {
-                        results = await _databaseService.GetLastCalculatedAVG(wmoCode, resultsen.Rows[i]["SensorAliasName"].ToString());
+                        results = await _databaseService.GetLastCalculatedAVG(wmoCode, sensors.Rows[i]["SensorAliasName"].ToString());
                     }
                     catch (System.Exception)
                     {
                         results = null;
                     }
                 }
-                else if (resultsen.Rows[i]["SensorAliasName"].ToString().Contains("Wind Direction"))
+                else if (sensors.Rows[i]["SensorAliasName"].ToString().Contains("Wind Direction"))
                 {
                     try
                     {
-                        results = await _databaseService.GetLastCalculatedAVG(wmoCode, resultsen.Rows[i]["SensorAliasName"].ToString());
+                        results = await _databaseService.GetLastCalculatedAVG(wmoCode, sensors.Rows[i]["SensorAliasName"].ToString());
                     }
                     catch (System.Exception)
                     {
                         results = null;
                     }
                 }
-                else if (resultsen.Rows[i]["SensorAliasName"].ToString().Contains("Air Pressure"))
+                else if (sensors.Rows[i]["SensorAliasName"].ToString().Contains("Air Pressure"))
                 {
                     try
                     {
-                        results = await _databaseService.GetLastCalculatedMinMax(wmoCode, resultsen.Rows[i]["SensorAliasName"].ToString());
+                        results = await _databaseService.GetLastCalculatedMinMax(wmoCode, sensors.Rows[i]["SensorAliasName"].ToString());
                     }
                     catch (System.Exception)
                     {
                         results = null;
                     }
                 }
-                else if (resultsen.Rows[i]["SensorAliasName"].ToString().Contains("Radiation") || resultsen.Rows[i]["SensorAliasName"].ToString().Contains("Net"))
+                else if (sensors.Rows[i]["SensorAliasName"].ToString().Contains("Radiation") || sensors.Rows[i]["SensorAliasName"].ToString().Contains("Net"))
                 {
                     try
                     {
-                        results = await _databaseService.GetLastCalculatedMinMax(wmoCode, resultsen.Rows[i]["SensorAliasName"].ToString());
+                        results = await _databaseService.GetLastCalculatedMinMax(wmoCode, sensors.Rows[i]["SensorAliasName"].ToString());
                     }
                     catch (System.Exception)
                     {
                         results = null;
                     }
                 }
-                else if (resultsen.Rows[i]["SensorAliasName"].ToString().Contains("Evaporation"))
+                else if (sensors.Rows[i]["SensorAliasName"].ToString().Contains("Evaporation"))
                 {
                     try
                     {
-                        results = await _databaseService.GetLastCalculatedMinMax(wmoCode, resultsen.Rows[i]["SensorAliasName"].ToString());
+                        results = await _databaseService.GetLastCalculatedMinMax(wmoCode, sensors.Rows[i]["SensorAliasName"].ToString());
                     }
                     catch (System.Exception)
                     {
                         results = null;
                     }
                 }
-                else if (resultsen.Rows[i]["SensorAliasName"].ToString().Contains("Rain"))
+                else if (sensors.Rows[i]["SensorAliasName"].ToString().Contains("Rain"))
                 {
                     try
                     {
-                        results = await _databaseService.GetLastCalculatedSum(wmoCode, resultsen.Rows[i]["SensorAliasName"].ToString());
+                        results = await _databaseService.GetLastCalculatedSum(wmoCode, sensors.Rows[i]["SensorAliasName"].ToString());
                     }
                     catch (System.Exception)
                     {
                         results = null;
                     }
                 }
-                else if (resultsen.Rows[i]["SensorAliasName"].ToString().Contains("Sun"))
+                else if (sensors.Rows[i]["SensorAliasName"].ToString().Contains("Sun"))
                 {
                     try
                     {
-                        results = await _databaseService.GetLastCalculatedSum(wmoCode, resultsen.Rows[i]["SensorAliasName"].ToString());
+                        results = await _databaseService.GetLastCalculatedSum(wmoCode, sensors.Rows[i]["SensorAliasName"].ToString());
                     }
                     catch (System.Exception)
                     {
@@ -183,7 +183,7 @@ namespace WebApiDCS.Controllers
                 {
                     try
                     {
-                        results = await _databaseService.GetLastCalculatedMinMax(wmoCode, resultsen.Rows[i]["SensorAliasName"].ToString());
+                        results = await _databaseService.GetLastCalculatedMinMax(wmoCode, sensors.Rows[i]["SensorAliasName"].ToString());
                     }
                     catch (System.Exception)
                     {
@@ -209,7 +209,7 @@ namespace WebApiDCS.Controllers
                 catch (System.Exception) { }
                 try
                 {
-                    d1["SensorAliasName"] = resultsen.Rows[i]["SensorAliasName"].ToString();
+                    d1["SensorAliasName"] = sensors.Rows[i]["SensorAliasName"].ToString();
                     if (results.Rows[0]["avgval"] != null)
                     {
                         d1["Avgval"] = results.Rows[0]["avgval"];
